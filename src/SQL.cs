@@ -432,7 +432,7 @@ namespace FuzibleLOG
             DataSet ds = new DataSet();
             
             // On affiche uniquement le dernier message de chaque exécution
-            string sDiffDate = @"dt_job - dt_end_job";
+            string sDiffDate = @"dt_end_job - dt_job";
             // The default uses '+' concatenation and applies to any driver not listed below,
             // including the ODBC fallback.
             string sLevelOriginClassFunction = @"(lig.li_level + '-' + lig.li_origin + '-' + lig.li_classe + '-' + lig.li_function)";
@@ -446,7 +446,7 @@ namespace FuzibleLOG
                     sLevelOriginClassFunction = @"(lig.li_level || '-' || lig.li_origin || '-' || lig.li_classe || '-' || lig.li_function)";
                     break;
                 case "POSTGRES":
-                    sDiffDate = @"dt_job - dt_end_job";
+                    sDiffDate = @"dt_end_job - dt_job";
                     sLevelOriginClassFunction = @"CONCAT(lig.li_level, '-', lig.li_origin, '-', lig.li_classe, '-', lig.li_function)";
                     break;
                 case "MYSQL":
