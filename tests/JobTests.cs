@@ -7,6 +7,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using MySql.Data.MySqlClient;
+using Npgsql;
 using Xunit;
 
 // LoadINI reads the settings file from the current directory, which each test sets
@@ -26,8 +28,28 @@ namespace FuzibleLOG.Tests
             string sFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(sFolder);
             Directory.SetCurrentDirectory(sFolder);
-            string sConn = "Data Source=" + Path.Combine(sFolder, "log.db") + ";Version=3;";
-            Fill(new SQLiteConnection(sConn));
+            // Servers as .ci/run sets them up; ODBC goes through PostgreSQL's driver
+            string sPg = Environment.GetEnvironmentVariable("FUZIBLE_PG") ?? "Host=127.0.0.1;Username=fuzible;Password=fuzible;Database=fuzible";
+            string sConn;
+            switch (sDriver)
+            {
+                case "SQLITE":
+                    sConn = "Data Source=" + Path.Combine(sFolder, "log.db") + ";Version=3;";
+                    Fill(new SQLiteConnection(sConn));
+                    break;
+                case "POSTGRES":
+                    sConn = sPg;
+                    Fill(new NpgsqlConnection(sConn));
+                    break;
+                case "ODBC":
+                    sConn = Environment.GetEnvironmentVariable("FUZIBLE_ODBC") ?? "Driver={PostgreSQL Unicode};Server=127.0.0.1;Database=fuzible;Uid=fuzible;Pwd=fuzible";
+                    Fill(new NpgsqlConnection(sPg));
+                    break;
+                default:
+                    sConn = Environment.GetEnvironmentVariable("FUZIBLE_MYSQL") ?? "Server=127.0.0.1;User Id=fuzible;Password=fuzible;Database=fuzible";
+                    Fill(new MySqlConnection(sConn));
+                    break;
+            }
             File.WriteAllLines("FuzibleLOG.ini", new[] { "CONNECTION_DRIVER=" + sDriver, "; log tables", "CONNECTION_STRING_SQLLOG=" + sConn });
             return new SQL("FuzibleLOG.ini", sLang);
         }
@@ -85,16 +107,26 @@ namespace FuzibleLOG.Tests
 
         [Theory]
         [InlineData("SQLITE")]
+        [InlineData("POSTGRES")]
+        [InlineData("MYSQL")]
+        [InlineData("MARIADB")]
+        [InlineData("ODBC")]
         public void RunList_LongestFirst_WithDaysAndStatusFilter(string sDriver)
         {
             SQL sql = Open(sDriver);
             DataSet ds = sql.GetLog(false, sql.GetDateFilter(7), sql.GetStatusFilter(new[] { "OK", "KO" }));
-            Assert.Equal(new[] { "1", "2" }, Column(ds, 0));
-            Assert.Equal(new[] { "01:30:00", "00:05:00" }, Column(ds, 6));
+            // ODBC has no date filter, so the old run comes last
+            int iRuns = sDriver == "ODBC" ? 3 : 2;
+            Assert.Equal(new[] { "1", "2", "3" }.Take(iRuns), Column(ds, 0));
+            Assert.Equal(new[] { "01:30:00", "00:05:00", "00:01:00" }.Take(iRuns), Column(ds, 6));
         }
 
         [Theory]
         [InlineData("SQLITE")]
+        [InlineData("POSTGRES")]
+        [InlineData("MYSQL")]
+        [InlineData("MARIADB")]
+        // Not ODBC: it joins the columns with '+', which PostgreSQL does not take for text
         public void RunList_LastMessageOfEachRun(string sDriver)
         {
             SQL sql = Open(sDriver);
@@ -105,6 +137,10 @@ namespace FuzibleLOG.Tests
 
         [Theory]
         [InlineData("SQLITE")]
+        [InlineData("POSTGRES")]
+        [InlineData("MYSQL")]
+        [InlineData("MARIADB")]
+        [InlineData("ODBC")]
         public void LinesOfOneRun_NewestFirst_WithLevelFilter(string sDriver)
         {
             SQL sql = Open(sDriver);
