@@ -158,9 +158,11 @@ namespace FuzibleLOG.Tests
         }
 
         [Fact]
-        public void EmptyDriver_StopsWithNotConfigured()
+        public void Settings_KeyLeftOutKeepsDefault_KeySetEmptyStops()
         {
             Open("SQLITE");
+            File.WriteAllLines("FuzibleLOG.ini", File.ReadAllLines("FuzibleLOG.ini").Skip(1));
+            Assert.Equal("SQLITE", new SQL("FuzibleLOG.ini", "en-US").ConnDriver);
             File.WriteAllLines("FuzibleLOG.ini", new[] { "CONNECTION_DRIVER=" });
             Exception ex = Assert.Throws<Exception>(() => new SQL("FuzibleLOG.ini", "en-US"));
             Assert.Contains("not configured", ex.Message);
