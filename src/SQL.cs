@@ -232,7 +232,8 @@ namespace FuzibleLOG
                     Array.Copy(hash, 0, key, 0, 128 / 8);
                     Array.Copy(hash, 0, key, (128 / 8) - 1, 128 / 8);
                     aes.Key = key;
-                    // A fixed IV, shared with AES_Decrypt, so a value written back decrypts on the next read.
+                    // A fixed IV, shared with AES_Decrypt, so a value written back decrypts on the
+                    // next read.
                     aes.IV = new byte[16];
                     aes.Mode = CipherMode.CBC;
                     ICryptoTransform encryptor = aes.CreateEncryptor();
