@@ -224,7 +224,7 @@ namespace FuzibleLOG
                     RijndaelManaged aes = new RijndaelManaged(); 
                     MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
                     byte[] key = new byte[256 / 8];
-                    byte[] hash = md5.ComputeHash(Encoding.ASCII.GetBytes(pass)); ;
+                    byte[] hash = md5.ComputeHash(Encoding.ASCII.GetBytes(pass));
                     // The 16-byte MD5 hash fills key bytes 0 to 15, then is copied again into
                     // bytes 15 to 30, so byte 15 ends up as hash[0] and byte 31 stays zero.
                     // AES_Decrypt derives the key the same way, and both must stay identical or
@@ -261,7 +261,7 @@ namespace FuzibleLOG
             {
                 // AES Decryption
                 byte[] key = new byte[256 / 8];
-                byte[] hash = md5.ComputeHash(Encoding.ASCII.GetBytes(pass)); ;
+                byte[] hash = md5.ComputeHash(Encoding.ASCII.GetBytes(pass));
                 Array.Copy(hash, 0, key, 0, 128 / 8);
                 Array.Copy(hash, 0, key, (128 / 8) - 1, 128 / 8);
                 aes.Key = key;
